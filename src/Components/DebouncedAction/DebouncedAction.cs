@@ -1,0 +1,55 @@
+namespace ZalbeLio.Components.DebouncedAction
+{
+	using System;
+	using System.Timers;
+
+	/// <summary>
+	/// Restarts a timer on every Invalidate, so the action runs once, one interval after the last
+	/// call.
+	/// </summary>
+	public class DebouncedAction
+	{
+		private readonly Action _action;
+
+		private readonly Timer _timer;
+
+		public DebouncedAction(Action action, double interval)
+		{
+			_action = action;
+			_timer = new Timer();
+			_timer.Elapsed += Timer_Elapsed;
+			_timer.Interval = interval;
+		}
+
+		/// <summary>
+		/// Runs on a thread-pool thread, not the UI thread; stopping first keeps the timer from
+		/// firing again.
+		/// </summary>
+		private void Timer_Elapsed(object sender, ElapsedEventArgs e)
+		{
+			_timer.Stop();
+			_action.Invoke();
+		}
+
+		/// <summary>
+		/// Does nothing when no run is pending, so the action never runs twice for one burst.
+		/// </summary>
+		public void FinishNow()
+		{
+			if (_timer.Enabled)
+			{
+				_timer.Stop();
+				_action.Invoke();
+			}
+		}
+
+		/// <summary>
+		/// Stop then Start resets the countdown to a full interval.
+		/// </summary>
+		public void Invalidate()
+		{
+			_timer.Stop();
+			_timer.Start();
+		}
+	}
+}
