@@ -3,6 +3,11 @@ using System.Text.RegularExpressions;
 
 namespace ZalbeLio.Extensions {
 
+  public enum TitleCase {
+    First,
+    All
+  }
+
   public static class StringExtensions {
     private static readonly CultureInfo Ci = new CultureInfo("en-US");
 

@@ -90,7 +90,7 @@ namespace ZalbeLio.JobScheduler
                 {
                     // Failures are written to the debug output and not rethrown, so one failing
                     // job does not stop the others.
-                    Debug.WriteLine(HelperFunctions.ExceptionDetails(ex, ""));
+                    Debug.WriteLine(HelperFunctions.GetExceptionDetails(ex, ""));
                 }
             });
         }

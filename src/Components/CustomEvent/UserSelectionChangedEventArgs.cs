@@ -23,4 +23,5 @@ namespace ZalbeLio.Components.CustomEvent
 		public IList AddedItems { get; set; }
 	}
 
+	public delegate void UserSelectionChangedEventHandler(object sender, UserSelectionChangedEventArgs e);
 }

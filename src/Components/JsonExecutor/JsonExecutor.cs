@@ -23,4 +23,6 @@ namespace ZalbeLio.Components.JsonExecutor
     public BrowserCallBackDelegate CallBackDelegate;
     public object[] Parameters;
   } // Class: JsonCallFunction
+
+  public delegate void BrowserCallBackDelegate(string json);
 } // NameSpace: ZalbeLio.Components.JsonExecutor

@@ -1,0 +1,36 @@
+namespace ZalbeLio.Commands
+{
+	using System;
+	using System.Windows.Input;
+
+	/// <summary>
+	/// An ICommand that runs the given delegates.
+	/// </summary>
+	public class DelegateCommand : ICommand
+	{
+		private readonly Action<object> _execute;
+		private readonly Func<object, bool> _canExecute;
+
+		public DelegateCommand(Action<object> execute, Func<object, bool> canExecute)
+		{
+			_execute = execute;
+			_canExecute = canExecute;
+		}
+
+		public event EventHandler CanExecuteChanged
+		{
+			add => CommandManager.RequerySuggested += value;
+			remove => CommandManager.RequerySuggested -= value;
+		}
+
+		public bool CanExecute(object parameter)
+		{
+			return _canExecute(parameter);
+		}
+
+		public void Execute(object parameter)
+		{
+			_execute(parameter);
+		}
+	}
+}

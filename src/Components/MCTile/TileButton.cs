@@ -1,0 +1,11 @@
+using System.Windows.Controls;
+
+namespace ZalbeLio.Components.MCTile
+{
+    /// <summary>
+    /// One tile of a TileContainer.
+    /// </summary>
+    public class TileButton : Button
+    {
+    }
+}
