@@ -340,8 +340,8 @@ namespace ZalbeLio.Components.CommandLineParser
 			}
 
 			// Unhandled-command handlers run only when no CommandLineFunction handler matches the
-			// name and separator at any run level.
-			if (!commandHandledInOtherRunLevel && !string.IsNullOrWhiteSpace(command))
+			// name and separator at this run level.
+			if (!commandHandled && !string.IsNullOrWhiteSpace(command))
 			{
 				foreach (var callerMethod in callerMethods)
 				{
@@ -350,9 +350,9 @@ namespace ZalbeLio.Components.CommandLineParser
 					if (attribs.Count() == 1)
 					{
 						var attrib = attribs.ElementAt(0);
-						// Because the outer test needs no match at any level, commandHandled is
-						// always false here and the second clause always holds.
-						if ((attrib.RunLevel == RunLevel.All || attrib.RunLevel == runLevel) && (attrib.NotHandledInOtherRunLevels || !commandHandled))
+						// Without NotHandledInOtherRunLevels, a switch matched at another level
+						// does not count as unhandled.
+						if ((attrib.RunLevel == RunLevel.All || attrib.RunLevel == runLevel) && (attrib.NotHandledInOtherRunLevels || !commandHandledInOtherRunLevel))
 						{
 							try
 							{

@@ -32,8 +32,7 @@ namespace ZalbeLio.Components.Dictionary
 
 				return default(TValue);
 			}
-			// TryAdd means assigning to an existing key keeps the old reference.
-			set => _internalDictionary.TryAdd(key, new WeakReference<TValue>(value));
+			set => _internalDictionary[key] = new WeakReference<TValue>(value);
 		}
 
 		/// <summary>

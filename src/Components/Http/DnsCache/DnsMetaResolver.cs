@@ -238,15 +238,15 @@ namespace ZalbeLio.Components.Http.DnsCache
 					}
 				}
 
-				secondResolvedEntryIpAddresses = closestResolvedEntryIpAddresses;
-				closestResolvedEntryIpAddresses = closestResolveResult;
-				closestServerEntry = currentClosestServerEntry;
-
-				//break the loop if we have two results
-				if (secondResolvedEntryIpAddresses != null)
+				//break the loop if we have two results; the nearest stays the chosen server
+				if (closestResolvedEntryIpAddresses != null)
 				{
+					secondResolvedEntryIpAddresses = closestResolveResult;
 					break;
 				}
+
+				closestResolvedEntryIpAddresses = closestResolveResult;
+				closestServerEntry = currentClosestServerEntry;
 			}
 
 			//at least one closest resolution was successful, lets save the data to the dns entry

@@ -19,9 +19,9 @@ namespace ZalbeLio.Components.Http.DnsCache
 
         public DnsCacheEntry ResolveHost(string address)
         {
-            // Lookup only, so an unknown host gives null. Keys are stored lowercased, and the
-            // address is not lowercased here.
-            var result = GetEntryForAddress(address, false);
+            // Lookup only, so an unknown host gives null. Keys are stored lowercased, so the
+            // address is lowercased here too.
+            var result = GetEntryForAddress(address.ToLower(), false);
 
             return result;
         }
