@@ -20,7 +20,7 @@ namespace ZalbeLio.Tests
 			for (var i = 0; i < 3; i++)
 			{
 				debounced.Invalidate();
-				await Task.Delay(100);
+				Thread.Sleep(100);
 			}
 			Assert.Equal(0, runs);
 			await Task.Delay(1000);
