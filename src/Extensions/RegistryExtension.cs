@@ -13,9 +13,8 @@ namespace ZalbeLio.Extensions {
       }
 
       foreach (var key in src.GetSubKeyNames()) {
-        using (var subKeySrc = src.OpenSubKey(key, false)) {
-          // The created destination subkey is never disposed here.
-          var subKeyDst = dst.CreateSubKey(key);
+        using (var subKeySrc = src.OpenSubKey(key, false))
+        using (var subKeyDst = dst.CreateSubKey(key)) {
           CopyTo(subKeySrc, subKeyDst);
         }
       }

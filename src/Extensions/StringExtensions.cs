@@ -59,10 +59,7 @@ namespace ZalbeLio.Extensions {
     /// <param name="containsRegEx">true- oldValue is a regular expression, false- oldValue is plain text</param>
     /// <returns>string with all occurances of oldValue replaced with newValue</returns>
     public static string ReplaceAll(this string str, string oldValue, string newValue, bool caseSensitive = true, bool containsRegEx = false) {
-      // The appended "+" makes a run of repeated matches collapse into one replacement: "a--b"
-      // with "-" replaced by "_" gives "a_b". Without containsRegEx, only the last character of
-      // oldValue repeats.
-      return Regex.Replace(str, (containsRegEx ? oldValue : Regex.Escape(oldValue)) + "+",
+      return Regex.Replace(str, containsRegEx ? oldValue : Regex.Escape(oldValue),
         newValue, caseSensitive ? RegexOptions.None : RegexOptions.IgnoreCase);
     }
 

@@ -35,10 +35,13 @@ namespace ZalbeLio.JobScheduler
 
         private void CreateTimer()
         {
-            if (_scheduleTimer != null) return;
-            _scheduleTimer = new System.Timers.Timer { Interval = 1000 };
-            _scheduleTimer.Elapsed += ScheduleTimer_Elapsed;
-            _scheduleTimer.Start();
+            lock (_jobs)
+            {
+                if (_scheduleTimer != null) return;
+                _scheduleTimer = new System.Timers.Timer { Interval = 1000 };
+                _scheduleTimer.Elapsed += ScheduleTimer_Elapsed;
+                _scheduleTimer.Start();
+            }
         }
 
         private void ScheduleTimer_Elapsed(object sender, ElapsedEventArgs e)

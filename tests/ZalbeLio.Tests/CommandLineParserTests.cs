@@ -22,7 +22,7 @@ namespace ZalbeLio.Tests
 			private Task<bool> Stop(List<string> values, RunLevel runLevel, ICollection<string> commandLine)
 			{
 				Calls.Add("stop");
-				return Task.FromResult(false);
+				return Task.Run(async () => { await Task.Delay(10); return false; });
 			}
 
 			[CommandLineFunction("verbose", containsThisCommand: false)]

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -18,20 +19,26 @@ namespace ZalbeLio.Tests
 		[Fact]
 		public async Task DnsStaticWebClientDownloadsFromTheMappedAddress()
 		{
-			var probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-			probe.Stop();
-			using (var listener = new HttpListener())
+			var listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+			try
 			{
-				listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
-				listener.Start();
+				// Answers one request with its path and Host header.
 				var served = Task.Run(() =>
 				{
-					var context = listener.GetContext();
-					var body = Encoding.UTF8.GetBytes("hello " + context.Request.Url.AbsolutePath);
-					context.Response.OutputStream.Write(body, 0, body.Length);
-					context.Response.Close();
+					using (var connection = listener.AcceptTcpClient())
+					using (var stream = connection.GetStream())
+					{
+						var reader = new StreamReader(stream);
+						var path = reader.ReadLine().Split(' ')[1];
+						string line, host = null;
+						while ((line = reader.ReadLine()) != "")
+							if (line.StartsWith("Host:")) host = line.Substring(5).Trim();
+						var body = "hello " + path + " at " + host;
+						var response = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: " + body.Length + "\r\nConnection: close\r\n\r\n" + body);
+						stream.Write(response, 0, response.Length);
+					}
 				});
 
 				using (var client = new DnsStaticWebClient())
@@ -40,12 +47,16 @@ namespace ZalbeLio.Tests
 					client.AddStaticEntry("not..a.domain", IPAddress.Loopback);
 
 					Assert.Equal(HttpStatusCode.Unused, client.LastStatusCode());
-					Assert.Equal("hello /page", client.DownloadString("http://pinned.zalbelio.test:" + port + "/page"));
+					Assert.Equal("hello /page at pinned.zalbelio.test:" + port, client.DownloadString("http://pinned.zalbelio.test:" + port + "/page"));
 					Assert.Equal(HttpStatusCode.OK, client.LastStatusCode());
 					Assert.Equal(new[] { IPAddress.Loopback }, client.GetHostEntries("PINNED.zalbelio.test"));
 					Assert.Empty(client.GetHostEntries("not..a.domain"));
 				}
 				await served;
+			}
+			finally
+			{
+				listener.Stop();
 			}
 		}
 
@@ -91,6 +102,7 @@ namespace ZalbeLio.Tests
 			var request = new DnsMetaResolver().GetWebRequest(WebRequest.Create, new Uri("https://Meta.zalbelio.test/api/items?id=1"), null);
 
 			Assert.Equal(new Uri("https://127.0.0.2/de/api/items?id=1"), request.RequestUri);
+			Assert.Equal("meta.zalbelio.test", ((HttpWebRequest)request).Host);
 		}
 
 		[Fact]

@@ -23,10 +23,11 @@ namespace ZalbeLio.Tests
 			Assert.Equal("Hello world", "hello WORLD".ToTitleCase());
 			Assert.Equal("Hello world", "hello WORLD".ToTitleCase(TitleCase.First));
 			Assert.Equal("Hello World", "hello WORLD".ToTitleCase(TitleCase.All));
-			Assert.Equal("a_b_c", "a--b-c".ReplaceAll("-", "_"));
+			Assert.Equal("a__b_c", "a--b-c".ReplaceAll("-", "_"));
+			Assert.Equal("_-_-_b", "ab-ab-abb".ReplaceAll("ab", "_"));
 			Assert.Equal("aXb", "aXb".ReplaceAll("x", "_"));
 			Assert.Equal(new[] { "a_b", "A_B" }, new[] { "axb", "AXB" }.ReplaceAll("x", "_"));
-			Assert.Equal("x", "a1b22".ReplaceAll("[a-z0-9]", "x", containsRegEx: true));
+			Assert.Equal("xxxxx", "a1b22".ReplaceAll("[a-z0-9]", "x", containsRegEx: true));
 		}
 
 		[Fact]

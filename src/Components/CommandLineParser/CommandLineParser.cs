@@ -245,7 +245,7 @@ namespace ZalbeLio.Components.CommandLineParser
 									var invokeResult = callerMethod.Invoke(commandHandler, new Object[] { commandParams, runLevel, fullCommandLine });
 									// Handlers must return bool or Task<bool>; any other type, or
 									// a null return, ends in the catch below.
-									if (invokeResult.GetType() == typeof(Task<bool>))
+									if (invokeResult is Task<bool>)
 									{
 										result = await (Task<bool>)invokeResult;
 									}
@@ -281,7 +281,7 @@ namespace ZalbeLio.Components.CommandLineParser
 							if (result)
 							{
 								var invokeResult = callerMethod.Invoke(commandHandler, new Object[] { commandParams, runLevel, fullCommandLine });
-								if (invokeResult.GetType() == typeof(Task<bool>))
+								if (invokeResult is Task<bool>)
 								{
 									result = await (Task<bool>)invokeResult;
 								}
@@ -319,7 +319,7 @@ namespace ZalbeLio.Components.CommandLineParser
 								if (result)
 								{
 									var invokeResult = callerMethod.Invoke(commandHandler, new Object[] { command, commandSeparator, commandParams, runLevel, fullCommandLine });
-									if (invokeResult.GetType() == typeof(Task<bool>))
+									if (invokeResult is Task<bool>)
 									{
 										result = await (Task<bool>)invokeResult;
 									}
@@ -359,7 +359,7 @@ namespace ZalbeLio.Components.CommandLineParser
 								if (result)
 								{
 									var invokeResult = callerMethod.Invoke(commandHandler, new Object[] { command, commandSeparator, commandParams, runLevel, fullCommandLine });
-									if (invokeResult.GetType() == typeof(Task<bool>))
+									if (invokeResult is Task<bool>)
 									{
 										result = await (Task<bool>)invokeResult;
 									}
@@ -412,7 +412,7 @@ namespace ZalbeLio.Components.CommandLineParser
 								// The null first argument tells the handler its switch was not
 								// given.
 								var invokeResult = callerMethod.Invoke(commandHandler, new Object[] { null, runLevel, fullCommandLine });
-								if (invokeResult.GetType() == typeof(Task<bool>))
+								if (invokeResult is Task<bool>)
 								{
 									result = await (Task<bool>)invokeResult;
 								}

@@ -22,9 +22,24 @@ namespace ZalbeLio.Components.CreateProcess
 			[In] ref STARTUPINFO lpStartupInfo,
 			out PROCESS_INFORMATION lpProcessInformation);
 
+		[DllImport("kernel32.dll", SetLastError = true)]
+		private static extern bool WaitForDebugEvent(byte[] lpDebugEvent, uint dwMilliseconds);
+
+		[DllImport("kernel32.dll", SetLastError = true)]
+		private static extern bool ContinueDebugEvent(int dwProcessId, int dwThreadId, uint dwContinueStatus);
+
+		[DllImport("kernel32.dll", SetLastError = true)]
+		private static extern bool CloseHandle(IntPtr hObject);
+
+		private const uint DBG_EXCEPTION_NOT_HANDLED = 0x80010001;
+		private const int CREATE_PROCESS_DEBUG_EVENT = 3;
+		private const int EXIT_PROCESS_DEBUG_EVENT = 5;
+		private const int LOAD_DLL_DEBUG_EVENT = 6;
+
 		/// <summary>
 		/// Both parameters are passed unchanged to CreateProcess; the result is only written to the
-		/// debug output.
+		/// debug output. The calling thread is then the child's debugger and returns when the child
+		/// exits.
 		/// </summary>
 		public static void CreateProcessWithDebug(string aExecuteable, string aParams)
 		{
@@ -37,6 +52,20 @@ namespace ZalbeLio.Components.CreateProcess
 			tSec.length = Marshal.SizeOf(tSec);
 			var res = CreateProcess(aExecuteable, aParams, ref pSec, ref tSec, false, Convert.ToUInt32(ProcessCreationFlags.DEBUG_ONLY_THIS_PROCESS), IntPtr.Zero, null, ref startupInfo, out var processInformation);
 			HelperFunctions.DebugLine(res.ToString());
+			CloseHandle(processInformation.hThread);
+			CloseHandle(processInformation.hProcess);
+			// A debuggee stops at every debug event until its debugger continues it; exceptions go
+			// back to the child's own handlers. DEBUG_EVENT starts with the event code, process id
+			// and thread id, and the file handle of a process or DLL load event opens its data.
+			var debugEvent = new byte[256];
+			while (res && WaitForDebugEvent(debugEvent, uint.MaxValue))
+			{
+				var debugEventCode = BitConverter.ToInt32(debugEvent, 0);
+				if (debugEventCode == CREATE_PROCESS_DEBUG_EVENT || debugEventCode == LOAD_DLL_DEBUG_EVENT)
+					CloseHandle(IntPtr.Size == 8 ? new IntPtr(BitConverter.ToInt64(debugEvent, 16)) : new IntPtr(BitConverter.ToInt32(debugEvent, 12)));
+				ContinueDebugEvent(BitConverter.ToInt32(debugEvent, 4), BitConverter.ToInt32(debugEvent, 8), DBG_EXCEPTION_NOT_HANDLED);
+				if (debugEventCode == EXIT_PROCESS_DEBUG_EVENT) break;
+			}
 		}
 	}
 

@@ -1,5 +1,6 @@
 namespace ZalbeLio.Components.CustomEvent
 {
+	using System;
 	using System.Windows;
 	using System.Windows.Controls;
 	using System.Windows.Controls.Primitives;
@@ -7,7 +8,8 @@ namespace ZalbeLio.Components.CustomEvent
 	using Microsoft.Xaml.Behaviors;
 
 	/// <summary>
-	/// Marks a selection change as user-made when it follows a mouse-up or key-up on the selector.
+	/// Marks a selection change as user-made when it comes from a mouse or key press or release on
+	/// the selector.
 	/// </summary>
 	public class UserSelectionChangedBehavior : Behavior<Selector>
 	{
@@ -16,8 +18,8 @@ namespace ZalbeLio.Components.CustomEvent
 				typeof(UserSelectionChangedEventHandler), typeof(Selector));
 
 		/// <summary>
-		/// Set on button or key release and cleared on press, so a change raised while a button or
-		/// key is down counts as code-made.
+		/// Set on button or key press and release, and cleared once a release has been handled, so a
+		/// change raised after that counts as code-made.
 		/// </summary>
 		private bool m_expectingSelectionChanged;
 
@@ -64,22 +66,24 @@ namespace ZalbeLio.Components.CustomEvent
 		private void OnMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
 		{
 			m_expectingSelectionChanged = true;
+			Dispatcher.BeginInvoke(new Action(() => m_expectingSelectionChanged = false));
 		}
 
 
 		private void OnKeyDown(object sender, KeyEventArgs e)
 		{
-			m_expectingSelectionChanged = false;
+			m_expectingSelectionChanged = true;
 		}
 
 		private void OnKeyUp(object sender, KeyEventArgs e)
 		{
 			m_expectingSelectionChanged = true;
+			Dispatcher.BeginInvoke(new Action(() => m_expectingSelectionChanged = false));
 		}
 
 		private void OnMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
 		{
-			m_expectingSelectionChanged = false;
+			m_expectingSelectionChanged = true;
 		}
 
 		/// <summary>

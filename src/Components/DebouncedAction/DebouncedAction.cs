@@ -27,7 +27,12 @@ namespace ZalbeLio.Components.DebouncedAction
 		/// </summary>
 		private void Timer_Elapsed(object sender, ElapsedEventArgs e)
 		{
-			_timer.Stop();
+			lock (_timer)
+			{
+				// FinishNow may have run the pending action already.
+				if (!_timer.Enabled) return;
+				_timer.Stop();
+			}
 			_action.Invoke();
 		}
 
@@ -36,11 +41,13 @@ namespace ZalbeLio.Components.DebouncedAction
 		/// </summary>
 		public void FinishNow()
 		{
-			if (_timer.Enabled)
+			bool pending;
+			lock (_timer)
 			{
+				pending = _timer.Enabled;
 				_timer.Stop();
-				_action.Invoke();
 			}
+			if (pending) _action.Invoke();
 		}
 
 		/// <summary>

@@ -18,9 +18,10 @@ namespace ZalbeLio.Components.Events
 			set
 			{
 				_prop = value;
-				// Releasing only at count 0 keeps the max-1 semaphore from throwing
-				// SemaphoreFullException.
-				if (_allowedValues != null && _allowedValues.Contains(value) && _gotAllowed.CurrentCount == 0) _gotAllowed.Release();
+				// Releasing only at count 0, one setter at a time, keeps the max-1 semaphore from
+				// throwing SemaphoreFullException.
+				if (_allowedValues != null && _allowedValues.Contains(value))
+					lock (_gotAllowed) if (_gotAllowed.CurrentCount == 0) _gotAllowed.Release();
 			}
 		}
 

@@ -130,12 +130,13 @@ namespace ZalbeLio.Components.Http
         IPAddress ipAddress = GetHostEntry(address.Host);
         if (ipAddress != null)
         {
-          // The host name is replaced by the IP, so the certificate no longer matches the URL host
-          // and needs the IP-only validation callback.
+          // The request goes to the IP and its Host header keeps the host name; the certificate is
+          // checked with the IP-only validation callback.
           UriBuilder uriBuilder = new UriBuilder(address) { Host = ipAddress.ToString() };
           if (base.GetWebRequest(uriBuilder.Uri) is HttpWebRequest request)
           {
             request.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(ServerCertificateValidation.ServerCertificateValidationCallbackForIpOnly);
+            request.Host = address.Authority;
             _request = request;
             return request;
           }

@@ -121,7 +121,7 @@ namespace ZalbeLio.Components.Http.DnsCache
 					return null;
 				}
 
-				//if there is an ip, set a new Host on the http request
+				//if there is an ip, send the request to it; the Host header keeps the host name
 
 				var uriBuilder = new UriBuilder(address) {Host = ip.ToString()};
 
@@ -141,6 +141,7 @@ namespace ZalbeLio.Components.Http.DnsCache
 				{
 					httpWebRequest.ServerCertificateValidationCallback =
 						ServerCertificateValidation.ServerCertificateValidationCallbackForZentaVikRootCa;
+					httpWebRequest.Host = address.Authority;
 					return httpWebRequest;
 				}
 			}
@@ -279,7 +280,7 @@ namespace ZalbeLio.Components.Http.DnsCache
 		/// <summary>
 		/// Pings every IP of the entry in parallel with a 2000 ms limit each. Waits about 2000 ms
 		/// at most in total and blocks the caller until then. The result is never null, but may be
-		/// empty.
+		/// empty; it is a copy, so pings that finish later do not change it.
 		/// </summary>
 		private ICollection<IPAddress> GetReachableMetaServerIp(MetaServerEntry serverEntryToTest)
 		{
@@ -300,7 +301,7 @@ namespace ZalbeLio.Components.Http.DnsCache
 								// nothing.
 								if (testResult.Result)
 								{
-									resultList.AddLast(ip);
+									lock (resultList) resultList.AddLast(ip);
 								}
 							}, TaskContinuationOptions.OnlyOnRanToCompletion)
 					);
@@ -314,7 +315,7 @@ namespace ZalbeLio.Components.Http.DnsCache
 					{
 						Task.WhenAll(taskCollection),
 						Task.Delay(2000)
-					}).ContinueWith((o) => { taskCompletionSource.TrySetResult(resultList); });
+					}).ContinueWith((o) => { lock (resultList) taskCompletionSource.TrySetResult(resultList.ToList()); });
 				}
 				else
 				{
