@@ -22,18 +22,12 @@ namespace ZalbeLio.Components.DebouncedAction
 		}
 
 		/// <summary>
-		/// Runs on a thread-pool thread, not the UI thread; stopping first keeps the timer from
-		/// firing again.
+		/// Runs on a thread-pool thread, not the UI thread; FinishNow stops the timer first, so it
+		/// does not fire again, and does nothing when FinishNow has run the pending action already.
 		/// </summary>
 		private void Timer_Elapsed(object sender, ElapsedEventArgs e)
 		{
-			lock (_timer)
-			{
-				// FinishNow may have run the pending action already.
-				if (!_timer.Enabled) return;
-				_timer.Stop();
-			}
-			_action.Invoke();
+			FinishNow();
 		}
 
 		/// <summary>
