@@ -30,14 +30,14 @@ namespace ZalbeLio.Components.CountryDistance
 		static DistanceCalculator()
 		{
 			KnownCountries = new System.Collections.Generic.Dictionary<string, CountryRecord>();
-			LoadCertificateRecords();
+			LoadCountryRecords();
 		}
 
 		/// <summary>
 		/// Returns false when the embedded resource is missing, which leaves the dictionary empty
 		/// and every distance at double.MaxValue.
 		/// </summary>
-		private static bool LoadCertificateRecords()
+		private static bool LoadCountryRecords()
 		{
 			var assembly = Assembly.GetExecutingAssembly();
 			const string resourceName = @"ZalbeLio.Components.CountryDistance.countries.csv";
