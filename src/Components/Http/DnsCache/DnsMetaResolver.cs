@@ -89,9 +89,7 @@ namespace ZalbeLio.Components.Http.DnsCache
 		/// </summary>
 		public DnsCacheEntry ResolveHost(string address)
 		{
-			DnsCacheEntry result = GetEntryForAddress(address);
-
-			return result;
+			return GetEntryForAddress(address);
 		}
 
 		public DnsResolverType GetResolverType()
@@ -211,7 +209,7 @@ namespace ZalbeLio.Components.Http.DnsCache
 				}
 			}
 
-			var closestItem = subResolverList.OrderBy(o => o.Distance);
+			var serversByDistance = subResolverList.OrderBy(o => o.Distance);
 
 			var failedAttempts = 0;
 			ICollection<IPAddress> closestResolvedEntryIpAddresses = null;
@@ -219,7 +217,7 @@ namespace ZalbeLio.Components.Http.DnsCache
 
 			//obtain the entries with the shortest country distance that respond
 			MetaServerEntry closestServerEntry = null;
-			foreach (MetaServerEntry currentClosestServerEntry in closestItem)
+			foreach (MetaServerEntry currentClosestServerEntry in serversByDistance)
 			{
 				ICollection<IPAddress> closestResolveResult = GetReachableMetaServerIp(currentClosestServerEntry);
 
@@ -293,7 +291,7 @@ namespace ZalbeLio.Components.Http.DnsCache
 
 				foreach (IPAddress ip in serverEntryToTest.IpAddresses)
 				{
-					Task match = HelperFunctions.GrabExceptionsAndReturnTask(
+					Task pingTask = HelperFunctions.GrabExceptionsAndReturnTask(
 						HelperFunctions.AsyncTestProxyConnectionWithPingRequest(ip, CancellationToken.None, 2000)
 							.ContinueWith((testResult) =>
 							{
@@ -305,7 +303,7 @@ namespace ZalbeLio.Components.Http.DnsCache
 								}
 							}, TaskContinuationOptions.OnlyOnRanToCompletion)
 					);
-					taskCollection.AddLast(match);
+					taskCollection.AddLast(pingTask);
 				}
 
 				if (taskCollection.Any())

@@ -21,9 +21,7 @@ namespace ZalbeLio.Components.Http.DnsCache
         {
             // Lookup only, so an unknown host gives null. Keys are stored lowercased, so the
             // address is lowercased here too.
-            var result = GetEntryForAddress(address.ToLower(), false);
-
-            return result;
+            return GetEntryForAddress(address.ToLower(), false);
         }
 
         public DnsResolverType GetResolverType()
