@@ -29,9 +29,8 @@ namespace ZalbeLio.Extensions {
       // func has completed there.
       context.Post(async _ => {
         try {
-          var tcsResult = tcs;
           var result = await func();
-          tcsResult.SetResult(result);
+          tcs.SetResult(result);
         } catch (Exception e) { tcs.SetException(e); }
       }, null);
 
