@@ -38,16 +38,15 @@ namespace ZalbeLio.Components.Http.OAuth
 			if (String.IsNullOrEmpty(normUrl))
 			{
 				// nothing was in the URL, re-create the URL for the page request
-				Uri tmpUri = new Uri(aUrlString);
-				normUrl = tmpUri.Scheme + "://" + tmpUri.Host;
+				normUrl = uri.Scheme + "://" + uri.Host;
 
-				if (!((tmpUri.Scheme == "http" && tmpUri.Port == 80) ||
-				      (tmpUri.Scheme == "https" && tmpUri.Port == 443)))
+				if (!((uri.Scheme == "http" && uri.Port == 80) ||
+				      (uri.Scheme == "https" && uri.Port == 443)))
 				{
-					normUrl += ":" + tmpUri.Port;
+					normUrl += ":" + uri.Port;
 				}
 
-				normUrl += tmpUri.AbsolutePath;
+				normUrl += uri.AbsolutePath;
 			}
 
 			string parameters = uri.Query;
