@@ -21,10 +21,9 @@ namespace ZalbeLio.Components.Dictionary
 		{
 			get
 			{
-				WeakReference<TValue> tmp;
-				if (_internalDictionary.TryGetValue(key, out tmp))
+				if (_internalDictionary.TryGetValue(key, out var weakReference))
 				{
-					if (tmp.TryGetTarget(out TValue value))
+					if (weakReference.TryGetTarget(out TValue value))
 					{
 						return value;
 					}
@@ -101,8 +100,7 @@ namespace ZalbeLio.Components.Dictionary
 
 		public bool Remove(TKey key)
 		{
-			WeakReference<TValue> tmp;
-			return _internalDictionary.TryRemove(key, out tmp);
+			return _internalDictionary.TryRemove(key, out _);
 		}
 
 		public bool Remove(KeyValuePair<TKey, TValue> item)
@@ -137,8 +135,7 @@ namespace ZalbeLio.Components.Dictionary
 				.Select(a => new KeyValuePair<TKey, TValue>(a.Key, a.Value.GetTarget()))
 				.Where(a => a.Value == null))
 			{
-				WeakReference<TValue> tmp;
-				_internalDictionary.TryRemove(dead.Key, out tmp);
+				_internalDictionary.TryRemove(dead.Key, out _);
 			}
 		}
 	}
