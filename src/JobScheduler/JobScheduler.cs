@@ -23,14 +23,14 @@ namespace ZalbeLio.JobScheduler
         {
             // The shared timer is created on the first schedule and never stopped after that.
             CreateTimer();
-            var job = Guid.NewGuid();
+            var jobGuid = Guid.NewGuid();
             var schedulerJob = new SchedulerJob(executionTime, actionToPerform, cancellationToken);
             lock (_jobs)
             {
-                _jobs.Add(job, schedulerJob);
+                _jobs.Add(jobGuid, schedulerJob);
             }
 
-            return job;
+            return jobGuid;
         }
 
         private void CreateTimer()
@@ -52,17 +52,17 @@ namespace ZalbeLio.JobScheduler
             var jobsToExecute = new List<SchedulerJob>();
             lock (_jobs)
             {
-                var returnValue = true;
-                while (returnValue)
+                var foundDueJob = true;
+                while (foundDueJob)
                 {
-                    returnValue = false;
+                    foundDueJob = false;
                     foreach (var keyValuePair in _jobs)
                     {
                         // Compared against local DateTime.Now, so executionTime should be local
                         // time; a past or current time runs on the next tick, within about a
                         // second.
                         if (keyValuePair.Value.ExecutionTime > DateTime.Now) continue;
-                        returnValue = true;
+                        foundDueJob = true;
                         jobsToExecute.Add(keyValuePair.Value);
                         // Removing during foreach invalidates the enumerator, so the loop breaks
                         // here and rescans from the start until no due job remains.
