@@ -12,7 +12,7 @@ namespace ZalbeLio.Components.CustomEvent
 	{
 		public UserSelectionChangedEventArgs(RoutedEvent id, SelectionChangedEventArgs args, bool changedByUser) : base(id)
 		{
-			// True when the last mouse or key input before the change was a release.
+			// True when a mouse or key press or release on the selector came just before the change.
 			SelectionChangedByUser = changedByUser;
 			RemovedItems = args.RemovedItems;
 			AddedItems = args.AddedItems;
